@@ -20,7 +20,7 @@ namespace Quick_Shifter_Settingtool
 
             try
             {
-                string[] array = this.GetDeviceNames();
+                string[] array = GetDeviceNames();
                 this.comboBox8.Items.Clear();
                 foreach (string text in array)
                 {
