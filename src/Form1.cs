@@ -641,9 +641,9 @@ namespace Quick_Shifter_Settingtool {
 							serialPort1.Write("OR");
 						}
 						cnt++;
-						// After more than 30 rounds the loop gives up. The port is dropped without
-						// being closed.
+						// After more than 30 rounds the loop gives up and closes the port.
 						if (cnt > 30) {
+							serialPort1.Close();
 							serialPort1 = null;
 							task = null;
 							comboBox8.Enabled = true;

@@ -47,7 +47,7 @@ namespace Quick_Shifter_Settingtool.Tests
         /// <summary>Starts the unit stand-in behind a new link named port in the folder.</summary>
         public Process StartUnit(string port, int rpm, int rod, int gear, int speed, int option, int version, int type)
         {
-            string unit = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "ShifterUnit.exe");
+            string unit = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShifterUnit.exe");
             var socat = Process.Start(new ProcessStartInfo("socat",
                 $"PTY,link={port},raw,echo=0 \"EXEC:mono {unit} {rpm} {rod} {gear} {speed} {option} {version} {type}\"")
             {
