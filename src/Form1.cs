@@ -444,7 +444,7 @@ namespace Quick_Shifter_Settingtool {
 				} else if (Rdata[6] == 0x05) {
 					Delay_Mode_comboBox.Text = "2-rev";
 				} else {
-					Delay_Mode_comboBox.Text = "3-rev";
+					Delay_Mode_comboBox.Text = "1.5-rev";
 				}
 
 				// The limit is sent in hundreds, e.g. 95 shows as 9500.

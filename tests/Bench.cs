@@ -91,6 +91,14 @@ namespace Quick_Shifter_Settingtool.Tests
             Get<Button>(name).PerformClick();
         }
 
+        /// <summary>Raises a control's event as the user's action does: a label's OnClick, a bar's OnScroll.</summary>
+        public void Raise(string name, string onEvent)
+        {
+            var control = Get<Control>(name);
+            control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(EventArgs) }, null)
+                .Invoke(control, new object[] { EventArgs.Empty });
+        }
+
         /// <summary>Chooses the port's entry and presses Connect, then waits for DisConnect.</summary>
         public void Connect(string port = "COM5")
         {
