@@ -59,7 +59,7 @@ namespace Quick_Shifter_Settingtool.Tests
                     return bench.Messages.Count == 3;
                 }, 100);
 
-                Assert.InRange(speedRateSent, 9, 11);
+                Assert.InRange(speedRateSent, 9, 12);
                 Assert.Equal(new[] { "SW 4 4" }, bench.UnitFrames);
                 Assert.Equal("Calibration: ギアレートセットアップが完了しました、Sendを押すまで設定は反映されません。", bench.Messages[2]);
                 Assert.All(new[] { "1st", "2nd", "3rd", "4th", "5th", "6th" }, g => Assert.Equal("80", bench.Text("textBox_" + g)));

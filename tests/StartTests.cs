@@ -23,12 +23,17 @@ namespace Quick_Shifter_Settingtool.Tests
                 var port = bench.Get<ComboBox>("comboBox8");
                 Assert.Equal(new object[] { "Bluetooth (COM5)" }, port.Items.Cast<object>());
                 Assert.Equal("Bluetooth (COM5)", port.Text);
-                var gain = bench.Get<ComboBox>("Shift_Gain_comboBox").Items.Cast<string>().ToList();
-                Assert.Equal(101, gain.Count);
-                Assert.Equal(new[] { "-250", "-245", "245", "250" }, new[] { gain[0], gain[1], gain[99], gain[100] });
-                var pit = bench.Get<ComboBox>("Pit_Limit_comboBox").Items.Cast<string>().ToList();
-                Assert.Equal(new[] { "Disable", "2000", "2250", "8000" }, new[] { pit[0], pit[1], pit[2], pit.Last() });
-                Assert.Equal(26, pit.Count);
+                string Span(string name)
+                {
+                    var items = bench.Get<ComboBox>(name).Items.Cast<string>().ToList();
+                    return items.Count + ": " + items[0] + " " + items[1] + " .. " + items.Last();
+                }
+                Assert.Equal("101: -250 -245 .. 250", Span("Shift_Gain_comboBox"));
+                Assert.Equal("26: Disable 2000 .. 8000", Span("Pit_Limit_comboBox"));
+                Assert.Equal("41: 0.5 1 .. 40", Span("Rev_Pals_Count_comboBox"));
+                Assert.Equal("10: 10 20 .. 100", Span("Cut_interval_comboBox"));
+                Assert.Equal("11: Disable 10 .. 100", Span("Shift_Delay_comboBox"));
+                Assert.Equal("34: 2000 2250 .. 6000", Span("Shift_Limit_comboBox"));
                 Assert.Equal("SettingTool ver : " + typeof(Form1).Assembly.GetName().Version, bench.Text("label_tool_ver"));
                 Assert.NotNull(bench.Form.Icon);
             }
