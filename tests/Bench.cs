@@ -62,6 +62,25 @@ namespace Quick_Shifter_Settingtool.Tests
             return socat;
         }
 
+        /// <summary>A Form1 connected on COM5 to a unit at rpm and speed, gear 3, rod sensor 600, firmware 2.3, TYPE-1.</summary>
+        public static Bench Connected(int rpm = 5000, int speed = 61)
+        {
+            var bench = new Bench();
+            bench.StartUnit("COM5", rpm, 600, 3, speed, 0, 23, 1);
+            bench.Open();
+            bench.Connect();
+            return bench;
+        }
+
+        /// <summary>Presses DisConnect, then connects a fresh Form1 to the same unit.</summary>
+        public void Reconnect()
+        {
+            Click("Connect_button");
+            Form.Dispose();
+            Open();
+            Connect();
+        }
+
         /// <summary>Stops (SIGSTOP) or resumes (SIGCONT) the unit behind socat.</summary>
         public void Signal(Process socat, string signal)
         {

@@ -14,11 +14,8 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Connect_shows_the_version_and_every_setting_the_unit_holds()
         {
-            using (var bench = new Bench())
+            using (var bench = Bench.Connected())
             {
-                bench.StartUnit("COM5", 5000, 600, 3, 61, 0, 23, 1);
-                bench.Open();
-                bench.Connect();
 
                 Assert.True(bench.Get<Button>("Sedn_button").Enabled);
                 Assert.True(bench.Get<Button>("ReLoad_button").Enabled);
@@ -88,11 +85,8 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Live_status_shows_rpm_rod_sensor_gear_speed_and_map()
         {
-            using (var bench = new Bench())
+            using (var bench = Bench.Connected())
             {
-                bench.StartUnit("COM5", 5000, 600, 3, 61, 0, 23, 1);
-                bench.Open();
-                bench.Connect();
                 bench.Until(() => bench.Text("Rev_label") != "", 3);
 
                 Assert.Equal("5000", bench.Text("Rev_label"));
@@ -144,11 +138,8 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Disconnect_brings_back_Connect_and_frees_the_port()
         {
-            using (var bench = new Bench())
+            using (var bench = Bench.Connected())
             {
-                bench.StartUnit("COM5", 5000, 600, 3, 61, 0, 23, 1);
-                bench.Open();
-                bench.Connect();
                 bench.Click("Connect_button");
                 bench.Pump(0.3);
 

@@ -11,12 +11,9 @@ namespace Quick_Shifter_Settingtool.Tests
         static readonly string[] Buttons = { "Connect_button", "Sedn_button", "ReLoad_button", "Gear_ratio_SETUP_button",
             "button_1st", "button_2nd", "button_3rd", "button_4th", "button_5th", "button_6th" };
 
-        static Bench Connected(int rpm, int speed)
+        /// <summary>Shows the GEAR Setting tab, where the read and setup buttons are.</summary>
+        static Bench OnGearTab(Bench bench)
         {
-            var bench = new Bench();
-            bench.StartUnit("COM5", rpm, 600, 3, speed, 0, 23, 1);
-            bench.Open();
-            bench.Connect();
             bench.Get<TabControl>("tabControl1").SelectedTab = bench.Get<TabPage>("tabPage5");
             return bench;
         }
@@ -24,7 +21,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Gear_read_averages_rpm_per_speed_into_its_box()
         {
-            using (var bench = Connected(4000, 50))
+            using (var bench = OnGearTab(Bench.Connected(4000, 50)))
             {
                 bench.Until(() => bench.Text("rpm_Speed_label") == "80", 3);
                 var shown = new List<string>();
@@ -45,7 +42,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Setup_measures_the_speed_rate_then_gears_1_to_6()
         {
-            using (var bench = Connected(4000, 50))
+            using (var bench = OnGearTab(Bench.Connected(4000, 50)))
             {
                 bench.Answers.Enqueue("Yes");
                 bench.Answers.Enqueue("Yes");
@@ -71,16 +68,13 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Setup_without_the_speed_rate_and_with_no_number_to_read_ends_in_an_error()
         {
-            using (var bench = Connected(4000, 50))
+            using (var bench = OnGearTab(Bench.Connected(4000, 50)))
             {
                 bench.Get<CheckBox>("Speed_Check").Checked = false;
                 bench.Click("Sedn_button");
                 bench.Until(() => bench.UnitFrames.Any(f => f.StartsWith("OW")), 10);
-                bench.Click("Connect_button");
-                bench.Form.Dispose();
-                bench.Open();
-                bench.Connect();
-                bench.Get<TabControl>("tabControl1").SelectedTab = bench.Get<TabPage>("tabPage5");
+                bench.Reconnect();
+                OnGearTab(bench);
 
                 bench.Answers.Enqueue("Yes");
                 bench.Answers.Enqueue("No");
@@ -96,7 +90,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Speed_rate_dialog_edits_OneKmhz_which_Send_carries()
         {
-            using (var bench = Connected(4000, 50))
+            using (var bench = OnGearTab(Bench.Connected(4000, 50)))
             {
                 var shown = new List<string>();
                 var typed = new Queue<string>(new[] { "1234", "99" });

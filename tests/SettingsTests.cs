@@ -40,19 +40,10 @@ namespace Quick_Shifter_Settingtool.Tests
                 .ToArray();
         }
 
-        static Bench Connected()
-        {
-            var bench = new Bench();
-            bench.StartUnit("COM5", 5000, 600, 3, 61, 0, 23, 1);
-            bench.Open();
-            bench.Connect();
-            return bench;
-        }
-
         [Fact]
         public void Send_writes_every_setting_and_a_fresh_Connect_shows_them_again()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 Change(bench);
                 var sent = Shown(bench);
@@ -69,10 +60,7 @@ namespace Quick_Shifter_Settingtool.Tests
                     "OW 6 0 0 4",
                 }, bench.UnitFrames);
 
-                bench.Click("Connect_button");
-                bench.Form.Dispose();
-                bench.Open();
-                bench.Connect();
+                bench.Reconnect();
                 Assert.Equal(sent.Take(NewTexts.Count + Checks.Length), Shown(bench).Take(NewTexts.Count + Checks.Length));
                 Assert.Equal(new[] { "50/50ms", "60/60ms", "70/70ms", "90/90ms", "140/140ms" }, Shown(bench).Skip(NewTexts.Count + Checks.Length));
                 Assert.Empty(bench.Messages);
@@ -82,7 +70,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Send_with_a_gear_ratio_that_is_no_number_warns_and_sends_the_rest()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 bench.Get<TextBox>("textBox_3rd").Text = "3rd";
                 bench.Click("Sedn_button");
@@ -96,7 +84,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void ReLoad_brings_the_units_values_back()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 var held = Shown(bench);
                 Change(bench);
@@ -112,7 +100,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Cut_off_map_bars_show_their_ms_and_the_modes_exclude_each_other()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 for (int i = 1; i <= 5; i++)
                 {
@@ -139,7 +127,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Speed_off_forces_Rev_mode_and_locks_gear_mode_6th_cancel_and_launch()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 string[] locked = { "Gear_Check", "Top_Gear_checkBox", "LAUNCH_ComboBox", "LC_Cancel_ComboBox" };
                 bench.Get<CheckBox>("Gear_Check").Checked = true;
@@ -155,7 +143,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Neutral_and_Option_exclude_each_other_and_Option_takes_over_the_gear_setup()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 string[] calibration = { "Gear_ratio_SETUP_button", "button_1st", "button_2nd", "button_3rd", "button_4th", "button_5th", "button_6th" };
                 var neutral = bench.Get<CheckBox>("Neutral_Check");
@@ -186,7 +174,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Switch_modes_exclude_each_other_and_drive_the_launch_boxes()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 var map = bench.Get<CheckBox>("Map_Change_SW_Check");
                 var pit = bench.Get<CheckBox>("PIT_LC_Check");
@@ -212,7 +200,7 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Clicking_MAP_switches_the_units_map_only_while_connected()
         {
-            using (var bench = Connected())
+            using (var bench = Bench.Connected())
             {
                 bench.Until(() => bench.Text("MAP_label") == "MAP1", 3);
                 bench.Raise("MAP_label", "OnClick");
