@@ -72,6 +72,9 @@ namespace Quick_Shifter_Settingtool.Tests
             return bench;
         }
 
+        /// <summary>The first unit started, behind its socat.</summary>
+        public Process Unit => units[0];
+
         /// <summary>Presses DisConnect, then connects a fresh Form1 to the same unit.</summary>
         public void Reconnect()
         {

@@ -119,12 +119,9 @@ namespace Quick_Shifter_Settingtool.Tests
         [Fact]
         public void Watchdog_goes_back_to_Connect_when_the_unit_stops_answering()
         {
-            using (var bench = new Bench())
+            using (var bench = Bench.Connected())
             {
-                var unit = bench.StartUnit("COM5", 5000, 600, 3, 61, 0, 23, 1);
-                bench.Open();
-                bench.Connect();
-                bench.Signal(unit, "STOP");
+                bench.Signal(bench.Unit, "STOP");
                 var clock = Stopwatch.StartNew();
                 bench.Until(() => bench.Text("Connect_button") == "Connect", 6);
 
