@@ -278,14 +278,17 @@ namespace Quick_Shifter_Settingtool {
 					SendCNT = 0;	//応答信号送られて来たらカウンタクリア
 				}
 			} catch  {
-				timer1.Enabled = false;
-				timer1.Stop();
-				Connect_button.Text = "Connect";
-				Sedn_button.Enabled = false;
-				ReLoad_button.Enabled = false;
 				serialPort1.Close();
-				comboBox8.Enabled = true;
-				MessageBox.Show("通信エラー", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				// This runs on the port's worker thread, so the controls are reset on the UI thread.
+				this.BeginInvoke(new Action(() => {
+					timer1.Enabled = false;
+					timer1.Stop();
+					Connect_button.Text = "Connect";
+					Sedn_button.Enabled = false;
+					ReLoad_button.Enabled = false;
+					comboBox8.Enabled = true;
+					MessageBox.Show("通信エラー", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}));
 			}
 		}
 

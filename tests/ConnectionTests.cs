@@ -133,6 +133,30 @@ namespace Quick_Shifter_Settingtool.Tests
         }
 
         [Fact]
+        public void Losing_the_unit_shows_the_link_error_from_the_UI_thread_and_goes_back_to_Connect()
+        {
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var bench = Bench.Connected())
+                {
+                    bench.Unit.Kill();
+                    bench.Until(() => bench.Messages.Count > 0, 5);
+                    bench.Pump(0.5);
+
+                    Assert.Equal(new[] { "エラー: 通信エラー" }, bench.Messages);
+                    Assert.Equal("Connect", bench.Text("Connect_button"));
+                    Assert.False(bench.Get<Button>("Sedn_button").Enabled);
+                    Assert.True(bench.Get<ComboBox>("comboBox8").Enabled);
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
+        }
+
+        [Fact]
         public void Disconnect_brings_back_Connect_and_frees_the_port()
         {
             using (var bench = Bench.Connected())
