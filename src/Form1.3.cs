@@ -426,12 +426,14 @@ namespace Quick_Shifter_Settingtool
         }
 
         /// <summary>
-        /// Unlike label47_Click, this writes without checking the connection state, so it throws if
-        /// the port is closed.
+        /// Like label47_Click, this writes only while connected, because writing to a closed
+        /// SerialPort throws.
         /// </summary>
         private void button5_Click(object sender, EventArgs e)
         {
-            serialPort1.Write("PR");
+            if (Connect_button.Text == "DisConnect") {
+                serialPort1.Write("PR");
+            }
         }
 
         protected override void Dispose(bool disposing)
