@@ -100,8 +100,8 @@ namespace Quick_Shifter_Settingtool
         }
 
         /// <summary>
-        /// The buttons stay disabled for one second after the write starts. DATA_Write is not
-        /// awaited, so this delay is the only gate against a second press.
+        /// The buttons stay disabled until the write sequence has ended and for one second after,
+        /// so that a second press cannot start a sequence while the first still runs.
         /// </summary>
         private async void button2_Click(object sender, EventArgs e)
         {
@@ -111,9 +111,9 @@ namespace Quick_Shifter_Settingtool
                 {
                     Sedn_button.Enabled = false;
                     ReLoad_button.Enabled = false;
-                    this.DATA_Write('W');
-                    // The counter is cleared here so the watchdog does not trip while the timer is
-                    // stopped during the write.
+                    await this.DATA_Write('W');
+                    // The counter is cleared here as well, so the watchdog counts from the end of
+                    // the write.
                     SendCNT = 0;
                     await Task.Delay(1000);
                     Sedn_button.Enabled = true;
@@ -230,7 +230,7 @@ namespace Quick_Shifter_Settingtool
         /// whole sequence so that its "AR" requests never interleave with a frame. The timer is
         /// restarted at the end with the counter cleared.
         /// </summary>
-        public async void DATA_Write(char hed)
+        public async Task DATA_Write(char hed)
         {
 
             // The array created here is discarded.

@@ -44,7 +44,7 @@ namespace Quick_Shifter_Settingtool
                         await Task.Delay(8000);
                         // 'S' is sent only after the 8 s prompt, so the wheel should already be
                         // spinning at the requested speed when the device is told to measure.
-                        DATA_Write('S');
+                        await DATA_Write('S');
                         Message_label.Text = "スピード測定・完了";
                         await Task.Delay(2000);
                     }
