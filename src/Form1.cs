@@ -614,6 +614,7 @@ namespace Quick_Shifter_Settingtool {
 					if(taskflag){
 						serialPort1.DiscardOutBuffer();
 						serialPort1.DiscardInBuffer();
+						serialPort1.Close();
 						serialPort1 = null;
 						task = null;
 						comboBox8.Enabled = true;
