@@ -279,8 +279,8 @@ namespace Quick_Shifter_Settingtool
 
         /// <summary>
         /// Turning speed mode off forces rev mode and locks out gear mode, top gear and the launch
-        /// settings. When the option mode is on, gear mode stays enabled because the option mode
-        /// requires it.
+        /// settings. When the option mode is on, gear mode stays enabled and rev mode is not
+        /// forced, because the option mode requires gear mode.
         /// </summary>
         private void checkBox8_CheckedChanged(object sender, EventArgs e)
         {
@@ -300,9 +300,9 @@ namespace Quick_Shifter_Settingtool
                 if (!Option_Check.Checked)
                 {
                     Gear_Check.Enabled = false;
+                    Rev_Check.Checked = true;
                 }
                 Top_Gear_checkBox.Enabled = false;
-                Rev_Check.Checked = true;
                 LAUNCH_ComboBox.Enabled = false;
                 LC_Cancel_ComboBox.Enabled = false;
             }
