@@ -214,9 +214,9 @@ namespace Quick_Shifter_Settingtool {
 						serialPort1.DiscardInBuffer();
 						if (data[dataLength - 3] == 0x04) {
 							// DataReceived runs on a worker thread, so the controls must be
-							// updated through BeginInvoke. The handler reads the shared array
-							// later, so a newer frame may overwrite it before the UI reads it.
-							this.BeginInvoke(new EventHandler(this.infoText));// UIスレッドに制御を依存する場合は、Delegateを利用する
+							// updated through BeginInvoke. The handler gets a copy of the frame,
+							// so a newer frame cannot overwrite it before the UI reads it.
+							this.BeginInvoke(new EventHandler(this.infoText), data.Clone(), EventArgs.Empty);// UIスレッドに制御を依存する場合は、Delegateを利用する
 						}
 					}
 					/////////////////////
@@ -507,6 +507,7 @@ namespace Quick_Shifter_Settingtool {
 			}
 		}
 		private void infoText(object sender, EventArgs e) {
+			int[] data = (int[])sender;	// the status frame as it arrived
 			UInt16 dummy;
 			UInt16 V_dummy;
 			UInt16 R_dummy;
