@@ -62,10 +62,10 @@ namespace Quick_Shifter_Settingtool
                     this.comboBox8.Text = @string;
                 }
                 this.toolTip1.SetToolTip(this.Connect_button, "接続・切断");
-                this.toolTip1.SetToolTip(this.Sedn_button, "データ送信");
+                this.toolTip1.SetToolTip(this.Send_button, "データ送信");
                 this.toolTip1.SetToolTip(this.ReLoad_button, "データ再読込");
                 this.toolTip1.SetToolTip(this.comboBox8, "接続ポート");
-                this.toolTip1.SetToolTip(this.Sedn_button, "データ送信");
+                this.toolTip1.SetToolTip(this.Send_button, "データ送信");
                 this.toolTip1.SetToolTip(this.MAP_label, "クリックでマップモードの選択\n電源をOFFにしても終了時のマップが読み込まれます(ハンドルスイッチMAP切り替え優先)");
                 this.toolTip1.SetToolTip(this.Shift_Gain_comboBox, "ロッドセンサー感度、(Rod_Sensor)画面の数値を参考に設定してください");
                 this.toolTip1.SetToolTip(this.Shift_Limit_comboBox, "シフター動作下限値 \n設定回転数以下ではシフターは動作しません");
@@ -109,14 +109,14 @@ namespace Quick_Shifter_Settingtool
             {
                 if (this.serialPort1.IsOpen)
                 {
-                    Sedn_button.Enabled = false;
+                    Send_button.Enabled = false;
                     ReLoad_button.Enabled = false;
                     await this.DATA_Write('W');
                     // The counter is cleared here as well, so the watchdog counts from the end of
                     // the write.
                     SendCNT = 0;
                     await Task.Delay(1000);
-                    Sedn_button.Enabled = true;
+                    Send_button.Enabled = true;
                     ReLoad_button.Enabled = true;
 
                     SendCNT = 0;
@@ -163,7 +163,7 @@ namespace Quick_Shifter_Settingtool
                         // not carry over to the next connection.
                         this.serialPort1.DiscardOutBuffer();
                         this.serialPort1.DiscardInBuffer();
-                        Sedn_button.Enabled = false;
+                        Send_button.Enabled = false;
                         ReLoad_button.Enabled = false;
                         this.comboBox8.Enabled = true;
                         this.serialPort1.DiscardOutBuffer();
@@ -178,7 +178,7 @@ namespace Quick_Shifter_Settingtool
             {
                 this.Connect_button.Text = "Please wait...";
                 this.label_type.Text = "Hardware type :";
-                Sedn_button.Enabled = false;
+                Send_button.Enabled = false;
                 ReLoad_button.Enabled = false;
                 this.comboBox8.Enabled = true;
                 this.serialPort1.DiscardOutBuffer();

@@ -22,7 +22,7 @@ namespace Quick_Shifter_Settingtool
                 // that a second calibration or a send cannot start while the awaits hand control
                 // back to the UI. They are re-enabled after both the success path and the catch.
                 Connect_button.Enabled = false;
-                Sedn_button.Enabled = false;
+                Send_button.Enabled = false;
                 ReLoad_button.Enabled = false;
                 Gear_ratio_SETUP_button.Enabled = false;
                 button_1st.Enabled = false;
@@ -194,7 +194,7 @@ namespace Quick_Shifter_Settingtool
                     await Task.Delay(3000);//3000ms待ち合わせ
                     Message_label.Text = "";
 
-                    Sedn_button.Focus(); //ボタンにフォーカス
+                    Send_button.Focus(); //ボタンにフォーカス
                     MessageBox.Show("ギアレートセットアップが完了しました、Sendを押すまで設定は反映されません。",
                                     "Calibration",
                                     MessageBoxButtons.OK);
@@ -207,7 +207,7 @@ namespace Quick_Shifter_Settingtool
                 }
 
                 Connect_button.Enabled = true;
-                Sedn_button.Enabled = true;
+                Send_button.Enabled = true;
                 ReLoad_button.Enabled = true;
                 Gear_ratio_SETUP_button.Enabled = true;
                 button_1st.Enabled = true;
@@ -216,7 +216,7 @@ namespace Quick_Shifter_Settingtool
                 button_4th.Enabled = true;
                 button_5th.Enabled = true;
                 button_6th.Enabled = true;
-                Sedn_button.Focus();
+                Send_button.Focus();
             }
         }
 

@@ -31,7 +31,7 @@ namespace Quick_Shifter_Settingtool {
 
 		System.ComponentModel.IContainer components;
 		Button Connect_button;
-		Button Sedn_button;
+		Button Send_button;
 		Button ReLoad_button;
 		ComboBox comboBox8;
 		ToolTip toolTip1;
@@ -284,7 +284,7 @@ namespace Quick_Shifter_Settingtool {
 					timer1.Enabled = false;
 					timer1.Stop();
 					Connect_button.Text = "Connect";
-					Sedn_button.Enabled = false;
+					Send_button.Enabled = false;
 					ReLoad_button.Enabled = false;
 					comboBox8.Enabled = true;
 					MessageBox.Show("通信エラー", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -620,7 +620,7 @@ namespace Quick_Shifter_Settingtool {
 						task = null;
 						comboBox8.Enabled = true;
 						Connect_button.Text = "Connect";
-						Sedn_button.Enabled = false;
+						Send_button.Enabled = false;
 						ReLoad_button.Enabled = false;
 						MessageBox.Show("通信ポートが違います、Bluetooth(発信)ポートを選択し直しててください", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return;
@@ -653,7 +653,7 @@ namespace Quick_Shifter_Settingtool {
 							task = null;
 							comboBox8.Enabled = true;
 							Connect_button.Text = "Connect";
-							Sedn_button.Enabled = false;
+							Send_button.Enabled = false;
 							ReLoad_button.Enabled = false;
 							MessageBox.Show("シフターユニットからの応答がありませんでした。", "接続に失敗", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							break;
@@ -663,7 +663,7 @@ namespace Quick_Shifter_Settingtool {
 					// from the break.
 					if (30 >= cnt) {
 						Connect_button.Text = "DisConnect";
-						Sedn_button.Enabled = true;
+						Send_button.Enabled = true;
 						ReLoad_button.Enabled = true;
 						// The chosen port is kept in the registry so it can be picked again later.
 						regkey.SetValue("port", comboBox8.Text);
@@ -690,7 +690,7 @@ namespace Quick_Shifter_Settingtool {
 					serialPort1.DiscardOutBuffer();
 					serialPort1.DiscardInBuffer();
 					Connect_button.Text = "Connect";
-					Sedn_button.Enabled = false;
+					Send_button.Enabled = false;
 					ReLoad_button.Enabled = false;
 					serialPort1.Close();
 					serialPort1 = null;
@@ -702,7 +702,7 @@ namespace Quick_Shifter_Settingtool {
 				task = null;
 				comboBox8.Enabled = true;
 				Connect_button.Text = "Connect";
-				Sedn_button.Enabled = false;
+				Send_button.Enabled = false;
 				ReLoad_button.Enabled = false;
 				MessageBox.Show("通信エラー\n再接続してください。", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}

@@ -17,7 +17,7 @@ namespace Quick_Shifter_Settingtool.Tests
             using (var bench = Bench.Connected())
             {
 
-                Assert.True(bench.Get<Button>("Sedn_button").Enabled);
+                Assert.True(bench.Get<Button>("Send_button").Enabled);
                 Assert.True(bench.Get<Button>("ReLoad_button").Enabled);
                 Assert.False(bench.Get<ComboBox>("comboBox8").Enabled);
                 Assert.Equal("Firmware ver : 2.3", bench.Text("label_FW_ver"));
@@ -126,7 +126,7 @@ namespace Quick_Shifter_Settingtool.Tests
                 bench.Until(() => bench.Text("Connect_button") == "Connect", 6);
 
                 Assert.InRange(clock.Elapsed.TotalSeconds, 2, 4.5);
-                Assert.False(bench.Get<Button>("Sedn_button").Enabled);
+                Assert.False(bench.Get<Button>("Send_button").Enabled);
                 Assert.True(bench.Get<ComboBox>("comboBox8").Enabled);
                 Assert.Equal("Hardware type :", bench.Text("label_type"));
             }
@@ -146,7 +146,7 @@ namespace Quick_Shifter_Settingtool.Tests
 
                     Assert.Equal(new[] { "エラー: 通信エラー" }, bench.Messages);
                     Assert.Equal("Connect", bench.Text("Connect_button"));
-                    Assert.False(bench.Get<Button>("Sedn_button").Enabled);
+                    Assert.False(bench.Get<Button>("Send_button").Enabled);
                     Assert.True(bench.Get<ComboBox>("comboBox8").Enabled);
                 }
             }
@@ -166,7 +166,7 @@ namespace Quick_Shifter_Settingtool.Tests
 
                 Assert.Equal("Connect", bench.Text("Connect_button"));
                 Assert.True(bench.Get<ComboBox>("comboBox8").Enabled);
-                Assert.False(bench.Get<Button>("Sedn_button").Enabled);
+                Assert.False(bench.Get<Button>("Send_button").Enabled);
                 Assert.False(bench.Get<Button>("ReLoad_button").Enabled);
 
                 bench.Connect();

@@ -8,7 +8,7 @@ namespace Quick_Shifter_Settingtool.Tests
 {
     public class GearTests
     {
-        static readonly string[] Buttons = { "Connect_button", "Sedn_button", "ReLoad_button", "Gear_ratio_SETUP_button",
+        static readonly string[] Buttons = { "Connect_button", "Send_button", "ReLoad_button", "Gear_ratio_SETUP_button",
             "button_1st", "button_2nd", "button_3rd", "button_4th", "button_5th", "button_6th" };
 
         /// <summary>Shows the GEAR Setting tab, where the read and setup buttons are.</summary>
@@ -71,7 +71,7 @@ namespace Quick_Shifter_Settingtool.Tests
             using (var bench = OnGearTab(Bench.Connected(4000, 50)))
             {
                 bench.Get<CheckBox>("Speed_Check").Checked = false;
-                bench.Click("Sedn_button");
+                bench.Click("Send_button");
                 bench.Until(() => bench.UnitFrames.Any(f => f.StartsWith("OW")), 10);
                 bench.Reconnect();
                 OnGearTab(bench);
@@ -113,7 +113,7 @@ namespace Quick_Shifter_Settingtool.Tests
                 Assert.Equal(1234, bench.Form.OneKmhz);
                 Assert.Equal(new[] { "0", "1234" }, shown);
 
-                bench.Click("Sedn_button");
+                bench.Click("Send_button");
                 bench.Until(() => bench.UnitFrames.Any(f => f.StartsWith("OW")), 10);
                 Assert.Equal("OW 6 4 210 4", bench.UnitFrames.Last());
 

@@ -47,7 +47,7 @@ namespace Quick_Shifter_Settingtool.Tests
             {
                 Change(bench);
                 var sent = Shown(bench);
-                bench.Click("Sedn_button");
+                bench.Click("Send_button");
                 bench.Until(() => bench.UnitFrames.Any(f => f.StartsWith("OW")), 10);
 
                 Assert.Equal(new[]
@@ -73,7 +73,7 @@ namespace Quick_Shifter_Settingtool.Tests
             using (var bench = Bench.Connected())
             {
                 bench.Get<TextBox>("textBox_3rd").Text = "3rd";
-                bench.Click("Sedn_button");
+                bench.Click("Send_button");
                 bench.Until(() => bench.UnitFrames.Any(f => f.StartsWith("OW")), 10);
 
                 Assert.Equal(new[] { "GEARの値を確認してください: 送信数値エラー" }, bench.Messages);
