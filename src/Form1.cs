@@ -173,17 +173,17 @@ namespace Quick_Shifter_Settingtool {
 					///MAPデータ受信////
 					/////////////////////
 					if (r == 77) {
-						int neMdatalength = serialPort1.ReadByte();
+						int Mdatalength = serialPort1.ReadByte();
 						// Frame layout after the type byte: a length byte, then length-2 payload
 						// bytes whose last byte must be 0x04. A length of 2 or less reads nothing
 						// and indexes Mdata at -1 or below, which throws into the catch and closes
 						// the port.
-						for (int i = 0; i < neMdatalength - 2; i++) {
+						for (int i = 0; i < Mdatalength - 2; i++) {
 							Mdata[i] = serialPort1.ReadByte();
 						}
 						// The UI handler only runs when the trailing byte is 0x04; a frame without
 						// it is dropped but still clears SendCNT below.
-						if (Mdata[neMdatalength - 3] == 0x04) {
+						if (Mdata[Mdatalength - 3] == 0x04) {
 							this.BeginInvoke(new EventHandler(this.MAPdata));
 						}
 					}
@@ -191,11 +191,11 @@ namespace Quick_Shifter_Settingtool {
 					//ギアレシオ受信/////
 					/////////////////////
 					else if (r == 71) {
-						int neGdatalength = serialPort1.ReadByte();
-						for (int i = 0; i < neGdatalength - 2; i++) {
+						int Gdatalength = serialPort1.ReadByte();
+						for (int i = 0; i < Gdatalength - 2; i++) {
 							Gdata[i] = serialPort1.ReadByte();
 						}
-						if (Gdata[neGdatalength - 3] == 0x04) {
+						if (Gdata[Gdatalength - 3] == 0x04) {
 							this.BeginInvoke(new EventHandler(this.GEARdata));
 						}
 					}
@@ -223,11 +223,11 @@ namespace Quick_Shifter_Settingtool {
 					/////SmoothShift受信/////
 					/////////////////////
 					else if (r == 67) {
-						int neRdatalength = serialPort1.ReadByte();
-						for (int i = 0; i < neRdatalength - 2; i++) {
+						int Rdatalength = serialPort1.ReadByte();
+						for (int i = 0; i < Rdatalength - 2; i++) {
 							Rdata[i] = serialPort1.ReadByte();
 						}
-						if (Rdata[neRdatalength - 3] == 0x04) {
+						if (Rdata[Rdatalength - 3] == 0x04) {
 							this.BeginInvoke(new EventHandler(this.Revdata));
 						}
 					}
@@ -236,11 +236,11 @@ namespace Quick_Shifter_Settingtool {
 					/////ローンチ受信/////
 					/////////////////////
 					else if (r == 76) {
-						int neLdatalength = serialPort1.ReadByte();
-						for (int i = 0; i < neLdatalength - 2; i++) {
+						int Ldatalength = serialPort1.ReadByte();
+						for (int i = 0; i < Ldatalength - 2; i++) {
 							Ldata[i] = serialPort1.ReadByte();
 						}
-						if (Ldata[neLdatalength - 3] == 0x04) {
+						if (Ldata[Ldatalength - 3] == 0x04) {
 							this.BeginInvoke(new EventHandler(this.LAUNdata));
 						}
 					}
@@ -265,11 +265,11 @@ namespace Quick_Shifter_Settingtool {
 					/////////////////
 					else if (r == 84) {
 						serialPort1.ReadByte();
-						int dum = serialPort1.ReadByte();
+						int sw = serialPort1.ReadByte();
 						if (serialPort1.ReadByte() == 0x04) {
 							// MAP_sw is only taken over once the terminator checks out, so a bad
 							// frame leaves the previous switch state in place.
-							MAP_sw = dum;
+							MAP_sw = sw;
 							this.BeginInvoke(new EventHandler(this.MAPSW));
 						}
 					}
@@ -305,14 +305,13 @@ namespace Quick_Shifter_Settingtool {
 			try {
 				// The unit sends the version times ten, e.g. 23 shows as "2.3" and 20 as "2" with
 				// ".0" appended to make "2.0".
-				double maj = (double)Vdata / 10;
-				int typ = Tdata;
-				label_FW_ver.Text = "Firmware ver : " + maj.ToString();
-				if ((int)maj == maj) label_FW_ver.Text += ".0";
+				double version = (double)Vdata / 10;
+				label_FW_ver.Text = "Firmware ver : " + version.ToString();
+				if ((int)version == version) label_FW_ver.Text += ".0";
 				// Types 0 to 2 show as TYPE-n and 3 as RevShifter. A value above 3 leaves the
 				// label unchanged, and the connect loop keeps waiting until the text changes.
-				if (typ <= 2) label_type.Text = "Hardware type : TYPE-" + typ.ToString();
-				else if (typ == 3) label_type.Text = "Hardware type : RevShifter";
+				if (Tdata <= 2) label_type.Text = "Hardware type : TYPE-" + Tdata.ToString();
+				else if (Tdata == 3) label_type.Text = "Hardware type : RevShifter";
 				// These controls stay disabled until a valid version frame has arrived.
 				trackBar_1.Enabled = true;
 				trackBar_2.Enabled = true;
@@ -372,17 +371,17 @@ namespace Quick_Shifter_Settingtool {
 				double tmp;
 				// Each ratio is a big-endian 16-bit value in hundredths, e.g. bytes 0x01,0x2C give
 				// 300 and show as 3.
-				tmp = (double)(Gdata[0] << 8 & 0xFFFF | Gdata[1] & 0xFF) * 0.01;
+				tmp = (Gdata[0] << 8 & 0xFFFF | Gdata[1] & 0xFF) * 0.01;
 				textBox_1st.Text = tmp.ToString();
-				tmp = (double)(Gdata[2] << 8 & 0xFFFF | Gdata[3] & 0xFF) * 0.01;
+				tmp = (Gdata[2] << 8 & 0xFFFF | Gdata[3] & 0xFF) * 0.01;
 				textBox_2nd.Text = tmp.ToString();
-				tmp = (double)(Gdata[4] << 8 & 0xFFFF | Gdata[5] & 0xFF) * 0.01;
+				tmp = (Gdata[4] << 8 & 0xFFFF | Gdata[5] & 0xFF) * 0.01;
 				textBox_3rd.Text = tmp.ToString();
-				tmp = (double)(Gdata[6] << 8 & 0xFFFF | Gdata[7] & 0xFF) * 0.01;
+				tmp = (Gdata[6] << 8 & 0xFFFF | Gdata[7] & 0xFF) * 0.01;
 				textBox_4th.Text = tmp.ToString();
-				tmp = (double)(Gdata[8] << 8 & 0xFFFF | Gdata[9] & 0xFF) * 0.01;
+				tmp = (Gdata[8] << 8 & 0xFFFF | Gdata[9] & 0xFF) * 0.01;
 				textBox_5th.Text = tmp.ToString();
-				tmp = (double)(Gdata[10] << 8 & 0xFFFF | Gdata[11] & 0xFF) * 0.01;
+				tmp = (Gdata[10] << 8 & 0xFFFF | Gdata[11] & 0xFF) * 0.01;
 				textBox_6th.Text = tmp.ToString();
 			} catch  {
 				MessageBox.Show("ギアデータ数値エラー", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -508,22 +507,22 @@ namespace Quick_Shifter_Settingtool {
 		}
 		private void infoText(object sender, EventArgs e) {
 			int[] data = (int[])sender;	// the status frame as it arrived
-			UInt16 dummy;
-			UInt16 V_dummy;
-			UInt16 R_dummy;
+			UInt16 value;
+			UInt16 rpm;
+			UInt16 speed;
 			try {
 				// Layout is suspended while labels change. An exception skips ResumeLayout and
 				// leaves the form suspended.
 				this.SuspendLayout();
-				dummy = (UInt16)(data[0] << 8 & 0xFFFF | data[1] & 0xFF);
-				V_dummy = dummy;
-				Rev_label.Text = dummy.ToString();
-				dummy = (UInt16)(data[2] << 8 & 0xFFFF | data[3] & 0xFF);
+				value = (UInt16)(data[0] << 8 & 0xFFFF | data[1] & 0xFF);
+				rpm = value;
+				Rev_label.Text = value.ToString();
+				value = (UInt16)(data[2] << 8 & 0xFFFF | data[3] & 0xFF);
 				{
 					Rod_Sensor_label.ForeColor = Color.Black;
 					// The sensor value uses the same 512 centre offset as the gain, so 512 reads
 					// as 0.
-					Rod_Sensor_label.Text = ((int)dummy - 512).ToString();
+					Rod_Sensor_label.Text = (value - 512).ToString();
 				}
 
 				// The gear number is only shown when speed or option is on. With only neutral on,
@@ -555,19 +554,19 @@ namespace Quick_Shifter_Settingtool {
 					}
 				}
 				if (Option_Check.Checked == true) {
-					dummy = (UInt16)(data[5] << 8 & 0xFFFF | data[6] & 0xFF);
+					value = (UInt16)(data[5] << 8 & 0xFFFF | data[6] & 0xFF);
 					// With the option on, bytes 5..6 are shown divided by 10, e.g. 123 shows as
 					// 12.3.
-					float mps = (float)dummy / 10 * 1;
+					float mps = (float)value / 10;
 					rpm_Speed_label.Text = mps.ToString();
 				} else if (Speed_Check.Checked == true) {
-					dummy = (UInt16)(data[5] << 8 & 0xFFFF | data[6] & 0xFF);
-					R_dummy = dummy;
-					Speed_label.Text = dummy.ToString();
+					value = (UInt16)(data[5] << 8 & 0xFFFF | data[6] & 0xFF);
+					speed = value;
+					Speed_label.Text = value.ToString();
 					// This is rpm divided by speed, truncated to two decimals, e.g. 5000/61 gives
 					// 81.96. A speed of 0 gives infinity or NaN instead of an exception.
-					double tmp2 = (double)(Math.Floor((double)V_dummy / (double)R_dummy * 100) / 100);
-					rpm_Speed_label.Text = tmp2.ToString();
+					double ratio = Math.Floor((double)rpm / speed * 100) / 100;
+					rpm_Speed_label.Text = ratio.ToString();
 				}
 				// The unit counts maps from 0, while the label counts them from 1.
 				MAP_label.Text = "MAP" + (data[9] + 1).ToString();
@@ -754,7 +753,7 @@ namespace Quick_Shifter_Settingtool {
 				if (name != null) {
 					string name2 = name.ToString();
 					if (regex.IsMatch(name2)) {
-						if (name2.ToString().Contains("Bluetooth")) {
+						if (name2.Contains("Bluetooth")) {
 							devices.Add(name2);
 						}
 					}
