@@ -20,46 +20,46 @@ namespace Quick_Shifter_Settingtool
 
             try
             {
-                string[] array = GetDeviceNames();
+                string[] deviceNames = GetDeviceNames();
                 this.comboBox8.Items.Clear();
-                foreach (string text in array)
+                foreach (string text in deviceNames)
                 {
                     this.comboBox8.Items.Add(text);
                 }
                 // The gain runs from -250 to 250 in steps of 5, which gives 101 entries.
-                for (int j = -250; j <= 250; j += 5)
+                for (int i = -250; i <= 250; i += 5)
                 {
-                    this.Shift_Gain_comboBox.Items.Add(j.ToString());
+                    this.Shift_Gain_comboBox.Items.Add(i.ToString());
                 }
-                for (int k = 1; k <= 40; k++)
+                for (int i = 1; i <= 40; i++)
                 {
-                    this.Rev_Pals_Count_comboBox.Items.Add(k.ToString());
+                    this.Rev_Pals_Count_comboBox.Items.Add(i.ToString());
                 }
-                for (int l = 10; l <= 100; l += 10)
+                for (int i = 10; i <= 100; i += 10)
                 {
-                    this.Cut_interval_comboBox.Items.Add(l.ToString());
+                    this.Cut_interval_comboBox.Items.Add(i.ToString());
                 }
                 // Pit limiter rpm runs from 2000 to 8000 in steps of 250.
-                for (int n = 2000; n <= 8000; n += 250)
+                for (int i = 2000; i <= 8000; i += 250)
                 {
-                    this.Pit_Limit_comboBox.Items.Add(n.ToString());
+                    this.Pit_Limit_comboBox.Items.Add(i.ToString());
                 }
-                for (int num = 2000; num <= 6000; num += 250)
+                for (int i = 2000; i <= 6000; i += 250)
                 {
-                    this.Shift_Limit_comboBox.Items.Add(num.ToString());
+                    this.Shift_Limit_comboBox.Items.Add(i.ToString());
                 }
-                for (int num2 = 10; num2 <= 100; num2 += 10)
+                for (int i = 10; i <= 100; i += 10)
                 {
-                    this.Shift_Delay_comboBox.Items.Add(num2.ToString());
+                    this.Shift_Delay_comboBox.Items.Add(i.ToString());
                 }
                 var ver = System.Reflection.Assembly.GetExecutingAssembly().GetName();
                 this.label_tool_ver.Text += ver.Version.ToString();
                 // The saved port is selected only if it appears among the listed devices.
                 // Otherwise the selection is left unchanged.
-                string @string = (string)this.regkey.GetValue("port");
-                if (this.comboBox8.FindString(@string) != -1)
+                string port = (string)this.regkey.GetValue("port");
+                if (this.comboBox8.FindString(port) != -1)
                 {
-                    this.comboBox8.Text = @string;
+                    this.comboBox8.Text = port;
                 }
                 this.toolTip1.SetToolTip(this.Connect_button, "接続・切断");
                 this.toolTip1.SetToolTip(this.Send_button, "データ送信");
