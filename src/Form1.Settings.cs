@@ -233,8 +233,6 @@ namespace Quick_Shifter_Settingtool
         public async Task DATA_Write(char hed)
         {
 
-            // The array created here is discarded.
-            _ = new byte[4];
             // The timer must stop before any frame is written. Otherwise a tick could send "AR" in
             // the middle of a frame.
             this.timer1.Stop();
@@ -247,30 +245,29 @@ namespace Quick_Shifter_Settingtool
             //パラメータ書き込みルーチン
             if (hed == 'W')
             {
-                byte[] a3 = BitConverter.GetBytes(0);
+                byte[] bytes;
                 try
                 {
                     await Task.Delay(300);
-                    byte[] array = new byte[5];
-                    array[0] = 84;
-                    array[1] = 87;
-                    array[2] = 5;
-                    array[3] = 0;
-                    array[4] = 4;
+                    byte[] Tframe = new byte[5];
+                    Tframe[0] = 84;
+                    Tframe[1] = 87;
+                    Tframe[2] = 5;
+                    Tframe[3] = 0;
+                    Tframe[4] = 4;
                     // With the map change switch selected, byte 3 is sent as 1. Otherwise it is 0.
                     if (Map_Change_SW_Check.Checked)
                     {
-                        array[3] = 1;
+                        Tframe[3] = 1;
                     }
                     // Byte 2 of every frame is set to the frame's total length, and every frame
                     // ends with the byte 4.
-                    array[2] = (byte)array.Length;
-                    this.serialPort1.Write(array, 0, array.Length);
-                    int bytesToWrite;
+                    Tframe[2] = (byte)Tframe.Length;
+                    this.serialPort1.Write(Tframe, 0, Tframe.Length);
                     // This loop spins on the UI thread until the driver has drained the output
                     // buffer, so the pause that follows starts only after the frame has left the
                     // port.
-                    for (bytesToWrite = this.serialPort1.BytesToWrite; bytesToWrite != 0; bytesToWrite = this.serialPort1.BytesToWrite)
+                    while (this.serialPort1.BytesToWrite != 0)
                     {
                     }
                     await Task.Delay(300);
@@ -279,16 +276,16 @@ namespace Quick_Shifter_Settingtool
                 {
                     MessageBox.Show("送信数値エラー", "Speedの値を確認してください", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
-                byte[] array2 = new byte[19];
-                array2[0] = 67;
-                array2[1] = 87;
-                array2[2] = (byte)array2.Length;
+                byte[] Cframe = new byte[19];
+                Cframe[0] = 67;
+                Cframe[1] = 87;
+                Cframe[2] = (byte)Cframe.Length;
                 try
                 {
                     // Each field is parsed in its own try block, so a bad value shows its own
                     // message and leaves that byte at 0 while the frame is still sent.
                     // Convert.ToByte accepts 0 to 255, which covers the 10 to 100 list.
-                    array2[3] = System.Convert.ToByte(this.Cut_interval_comboBox.Text);
+                    Cframe[3] = System.Convert.ToByte(this.Cut_interval_comboBox.Text);
                 }
                 catch
                 {
@@ -299,11 +296,11 @@ namespace Quick_Shifter_Settingtool
                     // The "0.5" entry is sent as 0 because a byte cannot hold it.
                     if (this.Rev_Pals_Count_comboBox.Text != "0.5")
                     {
-                        array2[4] = System.Convert.ToByte(this.Rev_Pals_Count_comboBox.Text);
+                        Cframe[4] = System.Convert.ToByte(this.Rev_Pals_Count_comboBox.Text);
                     }
                     else
                     {
-                        array2[4] = 0;
+                        Cframe[4] = 0;
                     }
                 }
                 catch
@@ -315,11 +312,11 @@ namespace Quick_Shifter_Settingtool
                     // "Disable" is sent as 0, and every other entry is its number in ms.
                     if (this.Shift_Delay_comboBox.Text != "Disable")
                     {
-                        array2[5] = System.Convert.ToByte(this.Shift_Delay_comboBox.Text);
+                        Cframe[5] = System.Convert.ToByte(this.Shift_Delay_comboBox.Text);
                     }
                     else
                     {
-                        array2[5] = 0;
+                        Cframe[5] = 0;
                     }
                 }
                 catch
@@ -332,12 +329,12 @@ namespace Quick_Shifter_Settingtool
                     // high byte first. For example, -250 becomes 262 (0x0106), sent as 0x01 then
                     // 0x06, and +250 becomes 762 (0x02FA). The list's range of -250 to 250 gives
                     // 262 to 762.
-                    a3 = BitConverter.GetBytes((short)System.Convert.ToInt16(this.Shift_Gain_comboBox.Text) + 512);
+                    bytes = BitConverter.GetBytes(System.Convert.ToInt16(this.Shift_Gain_comboBox.Text) + 512);
                     // BitConverter returns the bytes in machine order, which is little-endian on
                     // Windows, so index 1 is the high byte. The same high-then-low order is used
                     // for every 16-bit field below.
-                    array2[6] = a3[1];
-                    array2[7] = a3[0];
+                    Cframe[6] = bytes[1];
+                    Cframe[7] = bytes[0];
                 }
                 catch
                 {
@@ -345,7 +342,7 @@ namespace Quick_Shifter_Settingtool
                 }
                 try
                 {
-                    array2[8] = System.Convert.ToByte(this.Neutral_comboBox.Text);
+                    Cframe[8] = System.Convert.ToByte(this.Neutral_comboBox.Text);
                 }
                 catch
                 {
@@ -357,31 +354,31 @@ namespace Quick_Shifter_Settingtool
                     // sent as 6.
                     if (this.Delay_Mode_comboBox.Text == "Disable")
                     {
-                        array2[9] = 0;
+                        Cframe[9] = 0;
                     }
                     else if (this.Delay_Mode_comboBox.Text == "SHORT")
                     {
-                        array2[9] = 1;
+                        Cframe[9] = 1;
                     }
                     else if (this.Delay_Mode_comboBox.Text == "MIDDLE")
                     {
-                        array2[9] = 2;
+                        Cframe[9] = 2;
                     }
                     else if (this.Delay_Mode_comboBox.Text == "LONG")
                     {
-                        array2[9] = 3;
+                        Cframe[9] = 3;
                     }
                     else if (this.Delay_Mode_comboBox.Text == "1-rev")
                     {
-                        array2[9] = 4;
+                        Cframe[9] = 4;
                     }
                     else if (this.Delay_Mode_comboBox.Text == "2-rev")
                     {
-                        array2[9] = 5;
+                        Cframe[9] = 5;
                     }
                     else
                     {
-                        array2[9] = 6;
+                        Cframe[9] = 6;
                     }
                 }
                 catch
@@ -392,8 +389,8 @@ namespace Quick_Shifter_Settingtool
                 {
                     // Only one byte goes out, in hundreds of rpm. For example, 12000 becomes 120.
                     // Values of 25600 or more would not fit in the low byte.
-                    a3 = BitConverter.GetBytes((short)System.Convert.ToInt16(this.Limit_ComboBox.Text) / 100);
-                    array2[10] = a3[0];
+                    bytes = BitConverter.GetBytes(System.Convert.ToInt16(this.Limit_ComboBox.Text) / 100);
+                    Cframe[10] = bytes[0];
                 }
                 catch
                 {
@@ -401,9 +398,9 @@ namespace Quick_Shifter_Settingtool
                 }
                 try
                 {
-                    a3 = BitConverter.GetBytes((short)System.Convert.ToInt16(this.Shift_Limit_comboBox.Text));
-                    array2[13] = a3[1];
-                    array2[14] = a3[0];
+                    bytes = BitConverter.GetBytes(System.Convert.ToInt16(this.Shift_Limit_comboBox.Text));
+                    Cframe[13] = bytes[1];
+                    Cframe[14] = bytes[0];
                 }
                 catch
                 {
@@ -415,14 +412,14 @@ namespace Quick_Shifter_Settingtool
                     // bits.
                     if (this.Pit_Limit_comboBox.Text == "Disable")
                     {
-                        array2[15] = 0;
-                        array2[16] = 0;
+                        Cframe[15] = 0;
+                        Cframe[16] = 0;
                     }
                     else
                     {
-                        a3 = BitConverter.GetBytes((short)System.Convert.ToInt16(this.Pit_Limit_comboBox.Text));
-                        array2[15] = a3[1];
-                        array2[16] = a3[0];
+                        bytes = BitConverter.GetBytes(System.Convert.ToInt16(this.Pit_Limit_comboBox.Text));
+                        Cframe[15] = bytes[1];
+                        Cframe[16] = bytes[0];
                     }
                 }
                 catch
@@ -433,15 +430,15 @@ namespace Quick_Shifter_Settingtool
                 {
                     // Byte 17 packs the option flags: 1 is the option harness, 2 is neutral, 4 is
                     // speed, 8 is top gear, 16 is the LED and 32 is active re-ignition.
-                    array2[17] |= 16;
+                    Cframe[17] |= 16;
                 }
                 if (this.Speed_Check.Checked)
                 {
-                    array2[17] |= 4;
+                    Cframe[17] |= 4;
                 }
                 if (this.Neutral_Check.Checked)
                 {
-                    array2[17] |= 2;
+                    Cframe[17] |= 2;
                 }
                 else
                 {
@@ -449,49 +446,47 @@ namespace Quick_Shifter_Settingtool
                     // bits 1 and 2 are never set together.
                     if (this.Option_Check.Checked)
                     {
-                        array2[17] |= 1;
+                        Cframe[17] |= 1;
                     }
                 }
                 if (this.Top_Gear_checkBox.Checked)
                 {
-                    array2[17] |= 8;
+                    Cframe[17] |= 8;
                 }
                 if (this.Active_reignition_Check.Checked)
                 {
-                    array2[17] |= 32;
+                    Cframe[17] |= 32;
                 }
-                array2[18] = 4;
+                Cframe[18] = 4;
 
-                this.serialPort1.Write(array2, 0, array2.Length);
-                int bytesToWrite2;
-                for (bytesToWrite2 = this.serialPort1.BytesToWrite; bytesToWrite2 != 0; bytesToWrite2 = this.serialPort1.BytesToWrite)
+                this.serialPort1.Write(Cframe, 0, Cframe.Length);
+                while (this.serialPort1.BytesToWrite != 0)
                 {
                 }
                 await Task.Delay(500);
                 try
                 {
-                    byte[] array3 = new byte[7];
-                    array3[0] = 76;
-                    array3[1] = 87;
-                    array3[2] = (byte)array3.Length;
-                    array3[3] = System.Convert.ToByte(this.LC_Cancel_ComboBox.Text);
+                    byte[] Lframe = new byte[7];
+                    Lframe[0] = 76;
+                    Lframe[1] = 87;
+                    Lframe[2] = (byte)Lframe.Length;
+                    Lframe[3] = System.Convert.ToByte(this.LC_Cancel_ComboBox.Text);
                     // A disabled launch limiter is sent as rpm 0, in the same way as the pit
                     // limiter.
                     if (this.LAUNCH_ComboBox.Text == "Disable")
                     {
-                        array3[4] = 0;
-                        array3[5] = 0;
+                        Lframe[4] = 0;
+                        Lframe[5] = 0;
                     }
                     else
                     {
-                        a3 = BitConverter.GetBytes((short)System.Convert.ToInt16(this.LAUNCH_ComboBox.Text));
-                        array3[4] = a3[1];
-                        array3[5] = a3[0];
+                        bytes = BitConverter.GetBytes(System.Convert.ToInt16(this.LAUNCH_ComboBox.Text));
+                        Lframe[4] = bytes[1];
+                        Lframe[5] = bytes[0];
                     }
-                    array3[6] = 4;
-                    this.serialPort1.Write(array3, 0, array3.Length);
-                    int bytesToWrite3;
-                    for (bytesToWrite3 = this.serialPort1.BytesToWrite; bytesToWrite3 != 0; bytesToWrite3 = this.serialPort1.BytesToWrite)
+                    Lframe[6] = 4;
+                    this.serialPort1.Write(Lframe, 0, Lframe.Length);
+                    while (this.serialPort1.BytesToWrite != 0)
                     {
                     }
                 }
@@ -502,26 +497,25 @@ namespace Quick_Shifter_Settingtool
                 await Task.Delay(200);
                 try
                 {
-                    byte[] array4 = new byte[10];
-                    array4[0] = 77;
-                    array4[1] = 87;
-                    array4[2] = (byte)array4.Length;
-                    array4[3] = (byte)this.trackBar_1.Value;
-                    array4[4] = (byte)this.trackBar_2.Value;
-                    array4[5] = (byte)this.trackBar_3.Value;
-                    array4[6] = (byte)this.trackBar_4.Value;
-                    array4[7] = (byte)this.trackBar_5.Value;
-                    array4[8] = 0;
-                    array4[9] = 4;
+                    byte[] Mframe = new byte[10];
+                    Mframe[0] = 77;
+                    Mframe[1] = 87;
+                    Mframe[2] = (byte)Mframe.Length;
+                    Mframe[3] = (byte)this.trackBar_1.Value;
+                    Mframe[4] = (byte)this.trackBar_2.Value;
+                    Mframe[5] = (byte)this.trackBar_3.Value;
+                    Mframe[6] = (byte)this.trackBar_4.Value;
+                    Mframe[7] = (byte)this.trackBar_5.Value;
+                    Mframe[8] = 0;
+                    Mframe[9] = 4;
                     // Byte 8 is 1 for rpm-based cut maps and 0 otherwise. The five trackbar values
                     // are sent as single bytes.
                     if (this.Rev_Check.Checked)
                     {
-                        array4[8] = 1;
+                        Mframe[8] = 1;
                     }
-                    this.serialPort1.Write(array4, 0, array4.Length);
-                    int bytesToWrite4;
-                    for (bytesToWrite4 = this.serialPort1.BytesToWrite; bytesToWrite4 != 0; bytesToWrite4 = this.serialPort1.BytesToWrite)
+                    this.serialPort1.Write(Mframe, 0, Mframe.Length);
+                    while (this.serialPort1.BytesToWrite != 0)
                     {
                     }
                 }
@@ -532,37 +526,36 @@ namespace Quick_Shifter_Settingtool
                 await Task.Delay(200);
                 try
                 {
-                    byte[] array5 = new byte[16];
-                    array5[0] = 71;
-                    array5[1] = 87;
-                    array5[2] = 0;
+                    byte[] Gframe = new byte[16];
+                    Gframe[0] = 71;
+                    Gframe[1] = 87;
+                    Gframe[2] = 0;
                     // Each ratio is sent as a fixed-point value with two decimals. For example,
                     // 12.34 becomes 1234 (0x04D2), sent as 0x04 then 0xD2. Only the low 16 bits
                     // are sent, so ratios from 655.36 up do not fit. float.Parse uses the current
                     // culture's decimal separator.
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_1st.Text) * 100f));
-                    array5[3] = a3[1];
-                    array5[4] = a3[0];
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_2nd.Text) * 100f));
-                    array5[5] = a3[1];
-                    array5[6] = a3[0];
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_3rd.Text) * 100f));
-                    array5[7] = a3[1];
-                    array5[8] = a3[0];
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_4th.Text) * 100f));
-                    array5[9] = a3[1];
-                    array5[10] = a3[0];
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_5th.Text) * 100f));
-                    array5[11] = a3[1];
-                    array5[12] = a3[0];
-                    a3 = BitConverter.GetBytes((int)(float.Parse(this.textBox_6th.Text) * 100f));
-                    array5[13] = a3[1];
-                    array5[14] = a3[0];
-                    array5[15] = 4;
-                    array5[2] = (byte)array5.Length;
-                    this.serialPort1.Write(array5, 0, array5.Length);
-                    int bytesToWrite5;
-                    for (bytesToWrite5 = this.serialPort1.BytesToWrite; bytesToWrite5 != 0; bytesToWrite5 = this.serialPort1.BytesToWrite)
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_1st.Text) * 100f));
+                    Gframe[3] = bytes[1];
+                    Gframe[4] = bytes[0];
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_2nd.Text) * 100f));
+                    Gframe[5] = bytes[1];
+                    Gframe[6] = bytes[0];
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_3rd.Text) * 100f));
+                    Gframe[7] = bytes[1];
+                    Gframe[8] = bytes[0];
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_4th.Text) * 100f));
+                    Gframe[9] = bytes[1];
+                    Gframe[10] = bytes[0];
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_5th.Text) * 100f));
+                    Gframe[11] = bytes[1];
+                    Gframe[12] = bytes[0];
+                    bytes = BitConverter.GetBytes((int)(float.Parse(this.textBox_6th.Text) * 100f));
+                    Gframe[13] = bytes[1];
+                    Gframe[14] = bytes[0];
+                    Gframe[15] = 4;
+                    Gframe[2] = (byte)Gframe.Length;
+                    this.serialPort1.Write(Gframe, 0, Gframe.Length);
+                    while (this.serialPort1.BytesToWrite != 0)
                     {
                     }
                 }
@@ -573,19 +566,18 @@ namespace Quick_Shifter_Settingtool
                 try
                 {
                     await Task.Delay(300);
-                    byte[] array6 = new byte[6];
+                    byte[] Oframe = new byte[6];
                     // OneKmhz goes out as its two low-order bytes, high byte first.
-                    a3 = BitConverter.GetBytes(OneKmhz);
-                    array6[0] = 79;
-                    array6[1] = 87;
-                    array6[2] = 0;
-                    array6[3] = a3[1];
-                    array6[4] = a3[0];
-                    array6[5] = 4;
-                    array6[2] = (byte)array6.Length;
-                    this.serialPort1.Write(array6, 0, array6.Length);
-                    int bytesToWrite6;
-                    for (bytesToWrite6 = this.serialPort1.BytesToWrite; bytesToWrite6 != 0; bytesToWrite6 = this.serialPort1.BytesToWrite)
+                    bytes = BitConverter.GetBytes(OneKmhz);
+                    Oframe[0] = 79;
+                    Oframe[1] = 87;
+                    Oframe[2] = 0;
+                    Oframe[3] = bytes[1];
+                    Oframe[4] = bytes[0];
+                    Oframe[5] = 4;
+                    Oframe[2] = (byte)Oframe.Length;
+                    this.serialPort1.Write(Oframe, 0, Oframe.Length);
+                    while (this.serialPort1.BytesToWrite != 0)
                     {
                     }
                     await Task.Delay(300);
@@ -597,15 +589,14 @@ namespace Quick_Shifter_Settingtool
             }
             if (hed == 'S')
             {
-                byte[] array7 = new byte[4];
-                array7[0] = 83;
-                array7[1] = 87;
-                array7[2] = 0;
-                array7[3] = 4;
-                array7[2] = (byte)array7.Length;
-                this.serialPort1.Write(array7, 0, array7.Length);
-                int bytesToWrite7;
-                for (bytesToWrite7 = this.serialPort1.BytesToWrite; bytesToWrite7 != 0; bytesToWrite7 = this.serialPort1.BytesToWrite)
+                byte[] Sframe = new byte[4];
+                Sframe[0] = 83;
+                Sframe[1] = 87;
+                Sframe[2] = 0;
+                Sframe[3] = 4;
+                Sframe[2] = (byte)Sframe.Length;
+                this.serialPort1.Write(Sframe, 0, Sframe.Length);
+                while (this.serialPort1.BytesToWrite != 0)
                 {
                 }
                 await Task.Delay(300);
