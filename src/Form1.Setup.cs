@@ -14,10 +14,10 @@ namespace Quick_Shifter_Settingtool
         /// </summary>
         private async void button6_Click(object sender, EventArgs e)
         {
-            DialogResult result3 = MessageBox.Show("ギアレートセットアップを開始しますか？",
+            DialogResult setupResult = MessageBox.Show("ギアレートセットアップを開始しますか？",
                                  "Calibration",
                                   MessageBoxButtons.YesNo);
-            if (result3 == DialogResult.Yes) {
+            if (setupResult == DialogResult.Yes) {
                 // The connection, send, reload and gear buttons stay disabled for the whole run so
                 // that a second calibration or a send cannot start while the awaits hand control
                 // back to the UI. They are re-enabled after both the success path and the catch.
@@ -31,7 +31,7 @@ namespace Quick_Shifter_Settingtool
                 button_4th.Enabled = false;
                 button_5th.Enabled = false;
                 button_6th.Enabled = false;
-                DialogResult result4 = MessageBox.Show("スピードレートを設定しますか？",
+                DialogResult speedResult = MessageBox.Show("スピードレートを設定しますか？",
                                  "Calibration",
                                   MessageBoxButtons.YesNo);
 
@@ -39,7 +39,7 @@ namespace Quick_Shifter_Settingtool
 
                 try
                 {
-                    if (result4 == DialogResult.Yes) {
+                    if (speedResult == DialogResult.Yes) {
                         Message_label.Text = "50km/hでタイヤを空転させてください";
                         await Task.Delay(8000);
                         // 'S' is sent only after the 8 s prompt, so the wheel should already be
@@ -52,7 +52,7 @@ namespace Quick_Shifter_Settingtool
                     // is summed, so no clearing is needed between gears.
                     float[] avrArray = new float[20];//設定配列、呼び出し
                     float v = 0;
-                    float ave = 0;
+                    float sum = 0;
 
                     textBox_1st.Focus(); //1速にフォーカス
                     Message_label.Text = "1速・3000rpm以上にしてくだい"; //説明書き
@@ -72,16 +72,16 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
                     // Mean of the twenty samples, e.g. readings summing to 70000 give 3500. This
-                    // relies on ave having been reset to 0 after the previous gear; without the
+                    // relies on sum having been reset to 0 after the previous gear; without the
                     // reset the sums would accumulate across gears.
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_1st.Text = v.ToString();
                     Message_label.Text = "1速測定・完了";
                     await Task.Delay(2000);//2000ms待ち合わせ
-                    ave = 0;//平均感数リセット
+                    sum = 0;//平均感数リセット
 
                     //2速
                     textBox_2nd.Focus(); //2速にフォーカス
@@ -97,13 +97,13 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_2nd.Text = v.ToString();
                     Message_label.Text = "2速測定・完了";
                     await Task.Delay(2000);//2000ms待ち合わせ
-                    ave = 0;//平均感数リセット
+                    sum = 0;//平均感数リセット
                     //3速
                     textBox_3rd.Focus(); //3速にフォーカス
                     Message_label.Text = "3速・3000rpm以上にしてくだい"; //説明書き
@@ -118,13 +118,13 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_3rd.Text = v.ToString();
                     Message_label.Text = "3速測定・完了";
                     await Task.Delay(2000);//2000ms待ち合わせ
-                    ave = 0;//平均感数リセット
+                    sum = 0;//平均感数リセット
 
                     //4速
                     textBox_4th.Focus(); //4速にフォーカス
@@ -140,13 +140,13 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_4th.Text = v.ToString();
                     Message_label.Text = "4速測定・完了";
                     await Task.Delay(2000);//2000ms待ち合わせ
-                    ave = 0;//平均感数リセット
+                    sum = 0;//平均感数リセット
 
                     //5速
                     textBox_5th.Focus(); //5速にフォーカス
@@ -162,13 +162,13 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_5th.Text = v.ToString();
                     Message_label.Text = "5速測定・完了";
                     await Task.Delay(2000);//2000ms待ち合わせ
-                    ave = 0;//平均感数リセット
+                    sum = 0;//平均感数リセット
 
                     //6速
                     textBox_6th.Focus(); //6速にフォーカス
@@ -184,9 +184,9 @@ namespace Quick_Shifter_Settingtool
                     //20個配列を足し合わせる
                     for (int i = 0; i < 20; i++)
                     {
-                        ave = ave + avrArray[i];//配列平均加算
+                        sum = sum + avrArray[i];//配列平均加算
                     }
-                    v = ave / 20;//20個で割る
+                    v = sum / 20;//20個で割る
                     textBox_6th.Text = v.ToString();
                     Message_label.Text = "6速測定・完了";
                     // The last gear waits 3 s rather than 2 s before the label is cleared and the
@@ -390,9 +390,8 @@ namespace Quick_Shifter_Settingtool
                 //フォーム2を表示したときOKが押されたら、OneKmhzを更新する
                 if (frm2.ShowDialog(this) == DialogResult.OK)
                 {
-                    string teststr_form = frm2.KMhz_form2.ToString();
-                    // Converting through a string throws if the dialog's value is not an integer.
-                    OneKmhz = Convert.ToInt32(teststr_form);
+                    // This throws if the dialog's value is not an integer.
+                    OneKmhz = Convert.ToInt32(frm2.KMhz_form2);
                 }
             }
         }
